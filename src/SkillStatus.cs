@@ -1,0 +1,14 @@
+namespace Torritix.Remediation.Skills
+{
+    /// <summary>
+    /// Skill state; Executed covers both zero and non-zero exit codes.
+    /// </summary>
+    public enum SkillStatus
+    {
+        None,
+        Executed,
+        InProgress,
+        Failed,
+        Error,
+    }
+}

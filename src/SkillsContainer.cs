@@ -1,0 +1,22 @@
+using Lamar;
+
+namespace Torritix.Remediation.Skills
+{
+    public class SkillsContainer
+    {        
+        /// <summary>
+        /// Each call builds a new container; settings are marked injectable, so callers inject them
+        /// before resolving a skill.
+        /// </summary>
+        public static IContainer GetContainer()
+        {            
+            var container = new Container(x =>
+            {
+                x.Injectable<SkillSettings>();
+                x.IncludeRegistry<SkillsRegistry>();
+            });
+
+            return container;
+        }
+    }
+}
