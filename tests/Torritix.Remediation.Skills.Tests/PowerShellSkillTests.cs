@@ -12,7 +12,7 @@ namespace Torritix.Remediation.Skills.Tests
 {
     public class PowerShellSkillTests : IDisposable
     {
-        private readonly string _folder = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"));
+        private readonly string _folder = Directory.CreateTempSubdirectory().FullName;
         private readonly FileUtility _fileUtility = new FileUtility();
         private readonly List<string> _stagedFiles = new List<string>();
         private readonly IContainer _container = SkillsContainer.GetContainer();
@@ -21,7 +21,6 @@ namespace Torritix.Remediation.Skills.Tests
 
         public PowerShellSkillTests()
         {
-            Directory.CreateDirectory(_folder);
             var nested = _container.GetNestedContainer();
             nested.Inject(new SkillSettings { log = _log, PowerShellFolderPath = _folder });
             _skill = nested.GetInstance<ISkill>();
