@@ -51,8 +51,8 @@ namespace Torritix.Remediation.Skills.PowerShell
             string filePath = null;
             try
             {
-                cancellationToken.ThrowIfCancellationRequested();
                 Output.Clear();
+                cancellationToken.ThrowIfCancellationRequested();
                 // Invoker and executor are created lazily and kept, so later runs reuse them.
                 if (_powerShellInvoker == null)
                 {

@@ -72,9 +72,10 @@ namespace Torritix.Remediation.Skills.Tests
         }
 
         [Fact]
-        public async Task CancelledRunFails()
+        public async Task CancelledRunFailsAfterAnEarlierRun()
         {
             _skill.Input = new Dictionary<string, object> { { "Script", "any" } };
+            await _skill.ExecuteAsync(CancellationToken.None);
 
             await _skill.ExecuteAsync(new CancellationToken(true));
 
