@@ -19,7 +19,7 @@ namespace Torritix.Remediation.Skills.PowerShell
         private IPowerShellExecutor _powerShellExecutor;
 
         private readonly string _powerShellFolderPath;
-        private readonly IFileUtility FileUtility;
+        private readonly IFileUtility _fileUtility;
 
 
         public string Name { get; set; }
@@ -38,7 +38,7 @@ namespace Torritix.Remediation.Skills.PowerShell
             _log.Info($"PowerShell: Skill initialized and logging is setup");
             // Built directly rather than injected, so file checks and deletes here always touch
             // the real disk.
-            FileUtility = new FileUtility();
+            _fileUtility = new FileUtility();
         }
 
         /// <summary>
@@ -160,9 +160,9 @@ namespace Torritix.Remediation.Skills.PowerShell
                 if (!string.IsNullOrEmpty(filePath))
                 {
                     filePath += $".{_powershellExtension}";
-                    if (FileUtility.Exists(filePath))
+                    if (_fileUtility.Exists(filePath))
                     {
-                        FileUtility.Delete(filePath);
+                        _fileUtility.Delete(filePath);
                     }
                 }
             }
