@@ -20,7 +20,7 @@ namespace Torritix.Remediation.Skills.PowerShell
         /// </summary>
         public int? ExecuteScript(string filePath, out string powershellOutput)
         {
-            StringBuilder powerShellOutput = new StringBuilder();
+            StringBuilder outputBuilder = new StringBuilder();
             powershellOutput = null;
             int? exitCode = null;
 
@@ -45,7 +45,7 @@ namespace Torritix.Remediation.Skills.PowerShell
                     }
                     catch (Exception)
                     {
-                        powerShellOutput.AppendLine("Failed to set PowerShell execution policy. This is not a concern - PowerShell file signature will be validated using auth code.");
+                        outputBuilder.AppendLine("Failed to set PowerShell execution policy. This is not a concern - PowerShell file signature will be validated using auth code.");
                     }
 
                     //Validate powerShell script file for authcode
@@ -57,13 +57,13 @@ namespace Torritix.Remediation.Skills.PowerShell
                     {
                         if (signatureStatus != SignatureStatus.Valid)
                         {
-                            powerShellOutput.AppendLine($"Unable to validate auth code present in PowerShell script file - {signatureStatus.ToString()}");
+                            outputBuilder.AppendLine($"Unable to validate auth code present in PowerShell script file - {signatureStatus.ToString()}");
                             throw new Exception("Unable to validate auth code present in PowerShell script file - " + signatureStatus.ToString());
                         }
                     }
                     else
                     {
-                        powerShellOutput.AppendLine($"PowerShell is unable to recognize the signature.");
+                        outputBuilder.AppendLine($"PowerShell is unable to recognize the signature.");
                         throw new Exception("PowerShell is unable to recognize the signature");
                     }
 
@@ -79,7 +79,7 @@ namespace Torritix.Remediation.Skills.PowerShell
                     var results = _powerShellInvoker.InvokePowershell(runSpaceInvoker, "SCRIPT");
                     foreach (PSObject psObject in results)
                     {
-                        if (psObject != null) powerShellOutput.AppendLine(psObject.ToString());
+                        if (psObject != null) outputBuilder.AppendLine(psObject.ToString());
                     }
 
                     // Commands are cleared so the script does not run again when the exit code is
@@ -92,7 +92,7 @@ namespace Torritix.Remediation.Skills.PowerShell
                     {
                         if (psObject != null)
                         {
-                            powerShellOutput.AppendLine($"Exit code is {psObject}");
+                            outputBuilder.AppendLine($"Exit code is {psObject}");
 
                             try
                             {
@@ -100,7 +100,7 @@ namespace Torritix.Remediation.Skills.PowerShell
                             }
                             catch (Exception ex)
                             {
-                                powerShellOutput.AppendLine($"PowerShell executed fine but unable to interpret exit code {psObject} which is not an integer.");
+                                outputBuilder.AppendLine($"PowerShell executed fine but unable to interpret exit code {psObject} which is not an integer.");
                                 throw new Exception($"PowerShell executed fine but unable to interpret exit code {psObject} which is not an integer: {ex.Message}");
                             }
                         }
@@ -108,7 +108,7 @@ namespace Torritix.Remediation.Skills.PowerShell
                 }
                 runSpace.Close();
             }
-            powershellOutput = powerShellOutput.ToString();
+            powershellOutput = outputBuilder.ToString();
             return exitCode;
         }
     }
