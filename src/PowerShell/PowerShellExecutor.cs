@@ -75,7 +75,7 @@ namespace Torritix.Remediation.Skills.PowerShell
                     // Write-Host is replaced so its text reaches the output stream and lands in
                     // the collected log.
                     runSpaceInvoker.AddScript("function Write-Host($out) {Write-Output $out}");
-                    runSpaceInvoker.AddCommand(filePath + ".ps1");
+                    runSpaceInvoker.AddCommand(ps1file);
                     var results = _powerShellInvoker.InvokePowershell(runSpaceInvoker, "SCRIPT");
                     foreach (PSObject psObject in results)
                     {
