@@ -10,13 +10,11 @@ namespace Torritix.Remediation.Skills
         /// </summary>
         public static IContainer GetContainer()
         {            
-            var container = new Container(x =>
+            return new Container(x =>
             {
                 x.Injectable<SkillSettings>();
                 x.IncludeRegistry<SkillsRegistry>();
             });
-
-            return container;
         }
     }
 }

@@ -31,8 +31,7 @@ namespace Torritix.Remediation.Skills.PowerShell
 
         public Collection<PSObject> InvokePowershell(System.Management.Automation.PowerShell powerShell, string purpose)
         {
-            var response = powerShell.Invoke();
-            return response;
+            return powerShell.Invoke();
         }
         /// <summary>
         /// Takes the path without extension; null means the command gave no result.
